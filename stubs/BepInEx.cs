@@ -26,8 +26,11 @@ public sealed class ConfigFile
     {
         string section = "";
         if (System.IO.File.Exists(path)) foreach (string line in System.IO.File.ReadAllLines(path).Select(x => x.Trim()))
+        {
+            int eq = line.IndexOf('=');
             if (line.StartsWith('[') && line.EndsWith(']')) section = line[1..^1].Trim();
-            else if (line.IndexOf('=') > 0 && !line.StartsWith('#')) values[section + "." + line[..line.IndexOf('=')].Trim()] = line[(line.IndexOf('=') + 1)..].Trim();
+            else if (eq > 0 && !line.StartsWith('#')) values[section + "." + line[..eq].Trim()] = line[(eq + 1)..].Trim();
+        }
     }
     public ConfigEntry<T> Bind<T>(string section, string key, T value, string description) => Bind(section, key, value, new ConfigDescription(description));
     public ConfigEntry<T> Bind<T>(string section, string key, T value, ConfigDescription description)
