@@ -23,16 +23,16 @@ internal static class Artwork
         Texture2D source = icon.texture;
         RenderTexture temp = RenderTexture.GetTemporary(source.width, source.height, 0, RenderTextureFormat.ARGB32);
         RenderTexture previous = RenderTexture.active;
-        Texture2D validation = null;
+        Texture2D readable = null;
         try
         {
             Graphics.Blit(source, temp);
             RenderTexture.active = temp;
-            validation = new Texture2D(source.width, source.height, TextureFormat.RGBA32, false);
-            validation.ReadPixels(new Rect(0f, 0f, source.width, source.height), 0, 0);
+            readable = new Texture2D(source.width, source.height, TextureFormat.RGBA32, false);
+            readable.ReadPixels(new Rect(0f, 0f, source.width, source.height), 0, 0);
             int width = Mathf.RoundToInt(icon.rect.width), height = Mathf.RoundToInt(icon.rect.height);
-            Color[] pixels = IconRaster.Extract(validation.GetPixels(), source.width, source.height, width, height, icon.vertices, icon.uv, icon.triangles, icon.pivot, icon.pixelsPerUnit);
-            Object.Destroy(validation); validation = null;
+            Color[] pixels = IconRaster.Extract(readable.GetPixels(), source.width, source.height, width, height, icon.vertices, icon.uv, icon.triangles, icon.pivot, icon.pixelsPerUnit);
+            Object.Destroy(readable); readable = null;
             for (int i = 0; i < pixels.Length; i++)
             {
                 Color p = pixels[i];
@@ -43,7 +43,7 @@ internal static class Artwork
             icon32.SetPixels(pixels); icon32.Apply();
             drop.m_itemData.m_shared.m_icons = new[] { Sprite.Create(icon32, new Rect(0, 0, width, height), new Vector2(icon.pivot.x / width, icon.pivot.y / height), icon.pixelsPerUnit) };
         }
-        finally { RenderTexture.active = previous; RenderTexture.ReleaseTemporary(temp); if (validation) Object.Destroy(validation); }
+        finally { RenderTexture.active = previous; RenderTexture.ReleaseTemporary(temp); if (readable) Object.Destroy(readable); }
     }
 }
 internal static class IconRaster
