@@ -31,7 +31,7 @@ public sealed class Plugin : BaseUnityPlugin
         stationLevel = Config.Bind("Crafting", "StationLevel", 1, new ConfigDescription("Required crafting station level. Restart required.", new AcceptableValueRange<int>(1, 10)));
         beltColour = Config.Bind("Appearance", "BeltColour", "#39B85A", "HTML colour tint for the cloned belt and inventory icon. Restart required.");
         root = new GameObject("UsainsBelt_Prefabs"); root.SetActive(false); DontDestroyOnLoad(root);
-        new Harmony(Id).PatchAll(); Logger.LogInfo("Usain's Belt 0.1.4 playtest build loaded.");
+        new Harmony(Id).PatchAll(); Logger.LogInfo("Usain's Belt " + Version + " playtest build loaded.");
     }
     ConfigEntry<float> Percent(string key, float value, float max, string description) => Config.Bind("Balance", key, value, new ConfigDescription(description + " Restart required. Use matching settings on all clients/server.", new AcceptableValueRange<float>(0, max)));
 
